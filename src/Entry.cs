@@ -3,6 +3,9 @@ using System.Collections.Generic;
 
 namespace Chronicles;
 
+// The saga's categories, in the order of the window's tabs.
+public enum Cat { All, Battles, Fallen, Explorers, Gods, Guilds, Villages, Skald }
+
 // One line in a world's chronicle: a kind plus its arguments.
 public class Entry
 {

@@ -12,6 +12,9 @@ using UnityEngine;
 
 namespace Chronicles
 {
+    public enum SagaLanguage { Auto, English, Polish }
+    public enum DeathMode { Notable, All, Off }
+
     [BepInPlugin(PluginGUID, PluginName, PluginVersion)]
     [BepInDependency(Jotunn.Main.ModGuid)]
     [BepInDependency("jalvazo.valheim.vikingsvillage", BepInDependency.DependencyFlags.SoftDependency)]

@@ -29,7 +29,7 @@ namespace Chronicles
         /// One entry told as a verse. The phrase is chosen from the key's
         /// variants by the entry's id, so the same entry always reads the same.
         /// </summary>
-        public static string Verse(VerseModel.Entry e, bool pl)
+        public static string Verse(Entry e, bool pl)
         {
             // Routes a phrase through Variant with this entry's id. The first-kill boss verse and
             // the skald verses call Loc.Get directly instead, so they always read one fixed
@@ -139,7 +139,7 @@ namespace Chronicles
         /// <summary>
         /// The header of a card: day, kind, and the hour the deed was done.
         /// </summary>
-        public static string Header(VerseModel.Entry e, bool pl)
+        public static string Header(Entry e, bool pl)
         {
             int cat = (int)e.Category;
             // Ticks are read as UTC and shown in the player's local time; the invariant culture

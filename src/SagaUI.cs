@@ -173,7 +173,7 @@ namespace Chronicles
             Ui.Btn(t, "X", 1034f, 24f, 40f, 40f, new UnityAction(Close));
 
             // one tab per kind of entry, equal widths from X = 30 to 1070
-            int n = System.Enum.GetValues(typeof(VerseModel.Cat)).Length;
+            int n = System.Enum.GetValues(typeof(Cat)).Length;
             // Example: 8 kinds share 1040 pixels, giving a 130-wide slot, a 124-wide button and a
             // 6-pixel gap.
             float w = (W - 2f * ListX) / n;
@@ -307,7 +307,7 @@ namespace Chronicles
             }
             for (int i = 0; i < SagaClient.Loaded.Count; i++)
             {
-                VerseModel.Entry e = SagaClient.Loaded[i];
+                Entry e = SagaClient.Loaded[i];
                 string line;
                 // A single entry that fails to render shows its id, kind and error instead of
                 // breaking the whole list.

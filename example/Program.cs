@@ -1,0 +1,121 @@
+// The start: does the part of BepInEx and the game. It loads the plug-in, starts a listen server
+// whose host plays on it, places a runestone, then plays the world's events typed one a line.
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
+using BepInEx.Bootstrap;
+using Chronicles;
+using Jotunn.Managers;
+using UnityEngine;
+using UnityEngine.UI;
+
+string world = "Valteren", name = "Ragnar";
+for (int i = 0; i + 1 < args.Length; i++)
+{
+    if (args[i] == "--world") world = args[++i];
+    else if (args[i] == "--name") name = args[++i];
+}
+
+// The game's words that the lines below use.
+foreach (string[] w in new[] {
+    new[] { "KEY_Use", "E" }, new[] { "enemy_eikthyr", "Eikthyr" }, new[] { "enemy_gdking", "The Elder" },
+    new[] { "enemy_bonemass", "Bonemass" }, new[] { "enemy_dragon", "Moder" }, new[] { "enemy_goblinking", "Yagluth" },
+    new[] { "enemy_neck", "Neck" }, new[] { "enemy_greyling", "Greyling" }, new[] { "enemy_troll", "Troll" },
+    new[] { "enemy_greydwarf", "Greydwarf" }, new[] { "event_army_eikthyr", "Eikthyr rallies the creatures of the forest" },
+    new[] { "event_foresttrolls", "The ground is shaking" }, new[] { "event_skeletons", "Skeleton surprise" } })
+    Localization.instance.AddWord(w[0], w[1]);
+
+Plugin plugin = (Plugin)Chainloader.LoadPlugin(typeof(Plugin));
+Host.MainMenu();
+Player player = Host.StartWorld(world, name);
+GameObject stone = PieceManager.Instance.GetPiece("Chronicles_Runestone") != null
+    ? Host.Place("Chronicles_Runestone", new Vector3(0f, 0f, 2f)) : null;
+Frames(5);
+
+const string Usage = "Lines: spawn [new] | join NAME X Z | move X Z | boss PREFAB $NAME [X Z] | die CAUSE [KILLER] | biome NUMBER"
+    + " | raid NAME $MESSAGE | day N | console LINE | hover | use | show | click LABEL | key escape|use"
+    + " | set SECTION KEY VALUE | lang LANGUAGE | api CATEGORY ENGLISH | POLISH | wait SECONDS | quit";
+string line;
+while ((line = System.Console.ReadLine()) != null && line.Trim() != "quit")
+{
+    string[] a = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+    if (a.Length == 0) continue;
+    string rest = line.Trim().Substring(a[0].Length).Trim();
+    try
+    {
+        switch (a[0])
+        {
+            case "spawn": player.OnSpawned(rest == "new"); break;
+            case "join": Host.Join(a[1], At(a, 2)); break;
+            case "move": player.transform.position = At(a, 1); break;
+            case "boss":
+                Character boss = Host.Spawn<Character>(a[1], a.Length > 4 ? At(a, 3) : player.transform.position);
+                boss.m_boss = true;
+                boss.m_name = a[2];
+                boss.OnDeath();
+                break;
+            case "die":
+                HitData hit = new HitData { m_hitType = Enum.Parse<HitData.HitType>(a[1], true) };
+                if (a.Length > 2 && ZNet.instance.m_peers.Exists(p => p.m_playerName == a[2]))
+                    hit.m_attacker = Host.Spawn<Player>("Player", player.transform.position);
+                else if (a.Length > 2) hit.m_attacker = Host.Spawn<Character>(a[2], player.transform.position);
+                if (hit.m_attacker is Player killer) killer.m_playerName = a[2];
+                else if (hit.m_attacker != null) hit.m_attacker.m_name = "$enemy_" + a[2].ToLowerInvariant();
+                player.Damage(hit);
+                if (hit.m_attacker != null) UnityEngine.Object.Destroy(hit.m_attacker.gameObject);
+                break;
+            case "biome":
+                WorldGenerator.instance.m_biome = Enum.Parse<Heightmap.Biome>(a[1]);
+                player.AddKnownBiome(new BiomeSector(WorldGenerator.instance.m_biome));
+                break;
+            case "raid":
+                RandEventSystem.instance.SetRandomEvent(new RandomEvent { m_name = a[1], m_startMessage = a[2] }, player.transform.position);
+                break;
+            case "day": EnvMan.instance.m_day = int.Parse(a[1]); break;
+            case "console": Console.instance.TryRunCommand(rest); break;
+            case "hover": System.Console.WriteLine(stone.GetComponent<Hoverable>().GetHoverText()); break;
+            case "use":
+                ZInput.Press("Use");
+                stone.GetComponent<Interactable>().Interact(player, false, false);
+                break;
+            case "show":
+                foreach (Text t in Window()?.GetComponentsInChildren<Text>() ?? new Text[0]) System.Console.WriteLine(Plain(t.text));
+                break;
+            case "click":
+                Window().GetComponentsInChildren<Button>().First(b => b.GetComponentsInChildren<Text>().Any(t => Plain(t.text) == rest)).onClick.Invoke();
+                break;
+            case "key": ZInput.Press(a[1] == "escape" ? "Escape" : a[1] == "use" ? "Use" : throw new FormatException(a[1])); break;
+            case "set":
+                plugin.Config[string.Join(" ", a[1..^2]), a[^2]].SetSerializedValue(a[^1] == "\"\"" ? "" : a[^1]);
+                break;
+            case "lang": Localization.instance.SetLanguage(a[1]); break;
+            case "api":
+                string[] texts = rest.Substring(a[1].Length).Split('|');
+                System.Console.WriteLine("ChronicleApi.Write: " + ChronicleApi.Write(a[1], texts[0].Trim(), texts.Length > 1 ? texts[1].Trim() : ""));
+                break;
+            case "wait":
+                for (float s = float.Parse(a[1], CultureInfo.InvariantCulture); s > 0f; s -= 0.1f) Time.Step(0.1f);
+                break;
+            default: throw new FormatException(a[0]);
+        }
+        Frames(5);
+    }
+    catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException
+        || e is InvalidOperationException || e is NullReferenceException)
+    {
+        System.Console.WriteLine("? " + e.Message + "\n" + Usage);
+    }
+}
+Host.Leave();
+
+static void Frames(int n) { for (int i = 0; i < n; i++) Time.Step(); }
+
+static Vector3 At(string[] a, int i) =>
+    new Vector3(float.Parse(a[i], CultureInfo.InvariantCulture), 0f, float.Parse(a[i + 1], CultureInfo.InvariantCulture));
+
+// The open saga window, if any.
+static GameObject Window() =>
+    GUIManager.CustomGUIFront.GetComponentsInChildren<RectTransform>().FirstOrDefault(t => t.gameObject.name == "Chronicles_Saga")?.gameObject;
+
+static string Plain(string text) => Regex.Replace(text, "</?(b|i|color|size)(=[^>]*)?>", "");
