@@ -95,7 +95,12 @@ while ((line = System.Console.ReadLine()) != null && line.Trim() != "quit")
                 System.Console.WriteLine("ChronicleApi.Write: " + ChronicleApi.Write(a[1], texts[0].Trim(), texts.Length > 1 ? texts[1].Trim() : ""));
                 break;
             case "wait":
-                for (float s = float.Parse(a[1], CultureInfo.InvariantCulture); s > 0f; s -= 0.1f) Time.Step(0.1f);
+                // Real time passes too, as in the game, so posts on other threads can go out.
+                for (float s = float.Parse(a[1], CultureInfo.InvariantCulture); s > 0f; s -= 0.1f)
+                {
+                    Time.Step(0.1f);
+                    System.Threading.Thread.Sleep(100);
+                }
                 break;
             default: throw new FormatException(a[0]);
         }

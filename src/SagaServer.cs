@@ -103,6 +103,7 @@ internal static class SagaServer
         if (Entries.Count > Plugin.MaxEntries.Value) Entries.RemoveRange(0, Entries.Count - Plugin.MaxEntries.Value);
         _dirty = true;
         Send(ZRoutedRpc.Everybody, true, e);
+        Discord.Post(e);
         return e;
     }
 
