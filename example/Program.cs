@@ -1,6 +1,7 @@
 // The start: does the part of BepInEx and the game. It loads the plug-in, starts a listen server
 // whose host plays on it, places a runestone, then plays the world's events typed one a line.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -11,6 +12,9 @@ using UnityEngine;
 using UnityEngine.UI;
 
 string world = "Valteren", name = "Ragnar";
+// The sister mods are there only when asked for, before the plug-in looks for them.
+bool mods = args.Contains("--mods");
+if (mods) System.Reflection.Assembly.Load("Mods");
 for (int i = 0; i + 1 < args.Length; i++)
 {
     if (args[i] == "--world") world = args[++i];
@@ -35,7 +39,9 @@ Frames(5);
 
 const string Usage = "Lines: spawn [new] | join NAME X Z | move X Z | boss PREFAB $NAME [X Z] | die CAUSE [KILLER] | biome NUMBER"
     + " | raid NAME $MESSAGE | day N | console LINE | hover | use | show | click LABEL | key escape|use"
-    + " | set SECTION KEY VALUE | lang LANGUAGE | api CATEGORY ENGLISH | POLISH | wait SECONDS | quit";
+    + " | set SECTION KEY VALUE | lang LANGUAGE | api CATEGORY ENGLISH | POLISH | wait SECONDS | quit"
+    + " | with --mods: gods KEY ARG… | village KEY ARG… | guild TAG NAME KIND MEMBER NUMBER KEY | disband TAG";
+Dictionary<string, object> guilds = new Dictionary<string, object>();
 string line;
 while ((line = System.Console.ReadLine()) != null && line.Trim() != "quit")
 {
@@ -102,17 +108,39 @@ while ((line = System.Console.ReadLine()) != null && line.Trim() != "quit")
                     System.Threading.Thread.Sleep(100);
                 }
                 break;
+            case "gods": case "village": case "guild": case "disband":
+                if (!mods) throw new InvalidOperationException("the sister mods are loaded with --mods");
+                ModLine(a, guilds);
+                break;
             default: throw new FormatException(a[0]);
         }
         Frames(5);
     }
     catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException
-        || e is InvalidOperationException || e is NullReferenceException)
+        || e is InvalidOperationException || e is NullReferenceException || e is KeyNotFoundException)
     {
         System.Console.WriteLine("? " + e.Message + "\n" + Usage);
     }
 }
 Host.Leave();
+
+// Kept apart so that the mods' assembly is loaded only when one of their lines runs.
+static void ModLine(string[] a, Dictionary<string, object> guilds)
+{
+    switch (a[0])
+    {
+        case "gods": Gods.GodsServer.AnnounceAll(a[1], a[2..]); break;
+        case "village": VikingsVillage.VillageServer.AnnounceAll(a[1], a[2..]); break;
+        case "guild":
+            if (!guilds.ContainsKey(a[1])) guilds[a[1]] = new Guilds.Guild { Tag = a[1], Name = a[2] };
+            ((Guilds.Guild)guilds[a[1]]).AddLog(int.Parse(a[3]), a[4], "", "", long.Parse(a[5]), a[6]);
+            break;
+        case "disband":
+            Guilds.GuildServer.DisbandGuild((Guilds.Guild)guilds[a[1]]);
+            guilds.Remove(a[1]);
+            break;
+    }
+}
 
 static void Frames(int n) { for (int i = 0; i < n; i++) Time.Step(); }
 

@@ -27,6 +27,8 @@ public abstract class WorldTest : IDisposable
     // A recipe with entries the runestone must skip.
     File.WriteAllText(Path.Combine(Paths.ConfigPath, "jalvazo.valheim.chronicles.cfg"),
       "[4 - Runestone]\nRecipe = Stone:40,Coal,Wood:-1,Resin:3\n");
+    // The sister mods are loaded before the plug-in looks for them.
+    System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Gods.GodsServer).TypeHandle);
     Loaded = (Plugin)Chainloader.LoadPlugin(typeof(Plugin));
     Host.MainMenu();
   }
