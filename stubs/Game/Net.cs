@@ -9,7 +9,6 @@ using UnityEngine;
 public class ZNet : MonoBehaviour
 {
     public static ZNet instance;
-    public bool m_isServer = true;
     public string m_worldName = "";
     public readonly List<ZNetPeer> m_peers = new List<ZNetPeer>();
     public readonly List<string> m_adminList = new List<string>();
@@ -19,14 +18,14 @@ public class ZNet : MonoBehaviour
     // Routed calls arrive on the frame after they were sent, as over the network.
     private void Update() { ZRoutedRpc.instance?.Deliver(); }
 
-    public bool IsServer() => m_isServer;
+    // This stand-in is always the listen server, so it has no server peer.
+    public bool IsServer() => true;
     public bool IsDedicated() => false;
-    public ZNetPeer GetServerPeer() => IsServer() ? null : m_peers.Find(p => p.m_server);
+    public ZNetPeer GetServerPeer() => null;
     public ZNetPeer GetPeer(long uid) => m_peers.Find(p => p.m_uid == uid);
     public List<ZNetPeer> GetPeers() => m_peers;
     public bool IsAdmin(string hostName) => m_adminList.Contains(hostName);
-    // This stand-in's local player is always the host.
-    public bool LocalPlayerIsAdminOrHost() => IsServer();
+    public bool LocalPlayerIsAdminOrHost() => true;
     public string GetWorldName() => m_worldName;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -45,7 +44,6 @@ public interface ISocket
 public class ZNetPeer
 {
     public long m_uid;
-    public bool m_server;
     public ZDOID m_characterID;
     public long m_playerID;
     public string m_playerName = "";

@@ -20,7 +20,6 @@ namespace UnityEngine
             set { while (_triangles.Count < value) _triangles.Add(new int[0]); _triangles.RemoveRange(value, _triangles.Count - value); }
         }
         public void SetTriangles(int[] triangles, int submesh) => _triangles[submesh] = triangles;
-        public int[] GetTriangles(int submesh) => _triangles[submesh];
         public void RecalculateTangents() { }
         public void RecalculateBounds() { }
     }
@@ -68,7 +67,6 @@ namespace UnityEngine
         public void SetTexture(string property, Texture texture) => _values[property] = texture;
         public Texture GetTexture(string property) => _values.TryGetValue(property, out object v) ? v as Texture : null;
         public void SetFloat(string property, float value) => _values[property] = value;
-        public float GetFloat(string property) => _values.TryGetValue(property, out object v) ? (float)v : 0f;
         public void SetColor(string property, Color value) => _values[property] = value;
         public Color GetColor(string property) => _values.TryGetValue(property, out object v) ? (Color)v : Color.white;
         public void SetTextureScale(string property, Vector2 scale) => _values[property + "_ST.scale"] = scale;

@@ -20,7 +20,6 @@ namespace UnityEngine
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
-        public override string ToString() => "(" + x + ", " + y + ", " + z + ")";
     }
 
     public struct Color
