@@ -59,19 +59,6 @@ public abstract class WorldTest : IDisposable
     return SagaClient.Loaded;
   }
 
-  protected static ZPackage Package(params object[] values)
-  {
-    ZPackage p = new();
-    foreach (object v in values)
-      switch (v)
-      {
-        case int i: p.Write(i); break;
-        case string s: p.Write(s); break;
-        case Vector3 x: p.Write(x); break;
-      }
-    return p;
-  }
-
   // What the game shows while the action runs.
   protected static string Shown(Action action)
   {
