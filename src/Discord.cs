@@ -17,8 +17,7 @@ internal static class Discord
     public static void Post(Entry e)
     {
         string url = Plugin.DiscordWebhook.Value.Trim();
-        string cat = e.Category.ToString().ToLowerInvariant();
-        if (url.Length == 0 || !Plugin.DiscordCategories.Value.Split(',').Any(c => c.Trim().ToLowerInvariant() == cat)) return;
+        if (url.Length == 0 || !SagaServer.List(Plugin.DiscordCategories.Value).Contains(e.Category.ToString(), StringComparer.OrdinalIgnoreCase)) return;
         // Auto means English here: the channel has no game language.
         string verse = SagaServer.Strip(SagaText.Verse(e, Plugin.DiscordLanguage.Value == SagaLanguage.Polish));
         string json = JsonSerializer.Serialize(new { content = verse });

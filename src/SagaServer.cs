@@ -134,7 +134,8 @@ internal static class SagaServer
         return h;
     }
 
-    private static List<string> List(string setting) =>
+    /// <summary>A comma-separated setting's items, trimmed, empty ones left out.</summary>
+    public static List<string> List(string setting) =>
         setting.Split(',').Select(s => s.Trim()).Where(s => s.Length > 0).ToList();
 
     // ---------------------------------------------------------------- the handlers

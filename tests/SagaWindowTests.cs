@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Text.RegularExpressions;
 using Jotunn.Managers;
 using UnityEngine;
 using UnityEngine.UI;
@@ -16,13 +15,12 @@ public class SagaWindowTests : WorldTest
     _stone = Host.Place(Runestone.PrefabName, new Vector3(0f, 0f, 2f)).GetComponent<RunestoneSaga>();
   }
 
-  static string[] Texts() => GUIManager.CustomGUIFront.GetComponentsInChildren<Text>()
-    .Select(t => Regex.Replace(t.text, "<[^>]+>", "")).ToArray();
+  static string[] Texts() => GUIManager.CustomGUIFront.GetComponentsInChildren<Text>().Select(t => SagaServer.Strip(t.text)).ToArray();
 
   static void Click(string label) => GUIManager.CustomGUIFront.GetComponentsInChildren<Button>()
     .First(b => Texts(b).Contains(label)).onClick.Invoke();
 
-  static string[] Texts(Button b) => b.GetComponentsInChildren<Text>().Select(t => Regex.Replace(t.text, "<[^>]+>", "")).ToArray();
+  static string[] Texts(Button b) => b.GetComponentsInChildren<Text>().Select(t => SagaServer.Strip(t.text)).ToArray();
 
   [Fact]
   public void TheRunestoneShowsTheSagaAndClosesOnEscape()
@@ -30,7 +28,7 @@ public class SagaWindowTests : WorldTest
     for (int i = 1; i <= 41; i++) ChronicleApi.Write("battles", "Battle " + i, "");
     Console.instance.TryRunCommand("saga add The mead ran dry");
     Frames();
-    Assert.EndsWith("The skald Ragnar carves: The mead ran dry", Regex.Replace(_stone.GetHoverText(), "<[^>]+>", ""));
+    Assert.EndsWith("The skald Ragnar carves: The mead ran dry", SagaServer.Strip(_stone.GetHoverText()));
 
     // The Use that opens the window does not close it.
     ZInput.Press("Use");
