@@ -38,7 +38,7 @@ GameObject stone = PieceManager.Instance.GetPiece("Chronicles_Runestone") != nul
 Frames(5);
 
 const string Usage = "Lines: spawn [new] | join NAME X Z | move X Z | boss PREFAB $NAME [X Z] | die CAUSE [KILLER] | biome NUMBER"
-    + " | raid NAME $MESSAGE | day N | console LINE | hover | use | show | click LABEL | key escape|use"
+    + " | raid NAME $MESSAGE | leave | day N | console LINE | hover | use | show | click LABEL | key escape|use"
     + " | set SECTION KEY VALUE | lang LANGUAGE | api CATEGORY ENGLISH | POLISH | wait SECONDS | quit"
     + " | with --mods: gods KEY ARG… | village KEY ARG… | guild TAG NAME KIND MEMBER NUMBER KEY | disband TAG";
 Dictionary<string, object> guilds = new Dictionary<string, object>();
@@ -77,6 +77,14 @@ while ((line = System.Console.ReadLine()) != null && line.Trim() != "quit")
                 break;
             case "raid":
                 RandEventSystem.instance.SetRandomEvent(new RandomEvent { m_name = a[1], m_startMessage = a[2] }, player.transform.position);
+                break;
+            case "leave":
+                // To the main menu and into the same world again; the runestone is saved with the world.
+                Host.Leave();
+                Host.MainMenu();
+                player = Host.StartWorld(world, name);
+                // "is not null": the old stone is destroyed now, and so equals null.
+                if (stone is not null) stone = Host.Place("Chronicles_Runestone", new Vector3(0f, 0f, 2f));
                 break;
             case "day": EnvMan.instance.m_day = int.Parse(a[1]); break;
             case "console": Console.instance.TryRunCommand(rest); break;
@@ -117,7 +125,7 @@ while ((line = System.Console.ReadLine()) != null && line.Trim() != "quit")
         Frames(5);
     }
     catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException
-        || e is InvalidOperationException || e is NullReferenceException || e is KeyNotFoundException)
+        || e is InvalidOperationException || e is NullReferenceException || e is KeyNotFoundException || e is MissingReferenceException)
     {
         System.Console.WriteLine("? " + e.Message + "\n" + Usage);
     }

@@ -130,9 +130,6 @@ namespace Chronicles
                 Object.Destroy(_root);
             }
             _root = null;
-            // The tab buttons died with the old root; without clearing, Build would add a second
-            // set beside stale entries.
-            _tabs.Clear();
             if (was && stone != null)
             {
                 Open(stone);
@@ -154,6 +151,9 @@ namespace Chronicles
 
         private static void Build()
         {
+            // The tab buttons died with the old root (rebuilt, or gone with the scene); without
+            // clearing, Build would add a second set beside stale entries.
+            _tabs.Clear();
             _root = GUIManager.Instance.CreateWoodpanel(GUIManager.CustomGUIFront.transform,
                 new Vector2(0.5f, 0.5f), new Vector2(0.5f, 0.5f), Vector2.zero, W, H, true);
             _root.name = "Chronicles_Saga";

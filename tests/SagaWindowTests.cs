@@ -58,6 +58,27 @@ public class SagaWindowTests : WorldTest
   }
 
   [Fact]
+  public void TheWindowOpensAndSwitchesTabInASecondWorldOfTheSameRun()
+  {
+    ChronicleApi.Write("battles", "A battle", "");
+    ChronicleApi.Write("gods", "A god", "");
+    _stone.Interact(Me, false, false);
+    Frames();
+    // Leaving and entering again builds a new front GUI; the first window went with the old one.
+    string world = ZNet.instance.m_worldName;
+    Host.Leave();
+    Host.MainMenu();
+    Player me = Host.StartWorld(world, "Ragnar");
+    Host.Place(Runestone.PrefabName, new Vector3(0f, 0f, 2f)).GetComponent<RunestoneSaga>().Interact(me, false, false);
+    Frames();
+    Assert.Equal(new[] { "All", "Battles", "Fallen", "Explorers", "Gods", "Guilds", "Villages", "Skald" }, Texts().Skip(5).Take(8));
+    Click("Battles");
+    Frames();
+    Assert.EndsWith("A battle", Texts()[13]);
+    Assert.StartsWith("Heroes of the saga", Texts()[14]);
+  }
+
+  [Fact]
   public void ALanguageChangeShowsTheOpenWindowAgain()
   {
     _stone.Interact(Me, false, false);

@@ -21,7 +21,6 @@ public static class Host
             foreach (string name in new[] { "stone_wall_1x1", "stone_wall_2x1", "stone_wall_4x2" })
                 Prefabs[name] = StonePiece(name, holder.transform);
         }
-        if (GUIManager.CustomGUIFront == null) GUIManager.CustomGUIFront = new GameObject("CustomGUIFront", typeof(RectTransform));
         PrefabManager.RaiseVanillaPrefabsAvailable();
     }
 
@@ -32,6 +31,9 @@ public static class Host
         ZDOMan.instance = new ZDOMan();
         ZRoutedRpc.instance = new ZRoutedRpc();
         WorldGenerator.instance = new WorldGenerator();
+        // A new scene: Jotunn builds the front GUI anew, and what stood under the old one goes with it.
+        Object.Destroy(GUIManager.CustomGUIFront);
+        GUIManager.CustomGUIFront = new GameObject("CustomGUIFront", typeof(RectTransform));
         _world = new GameObject("_World", typeof(ZNet), typeof(EnvMan), typeof(RandEventSystem), typeof(MessageHud),
             typeof(Chat), typeof(Console), typeof(Menu), typeof(InventoryGui));
         ZNet.instance.m_worldName = world;

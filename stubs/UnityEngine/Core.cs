@@ -143,7 +143,14 @@ namespace UnityEngine
 
     public class Component : Object
     {
-        public GameObject gameObject { get; internal set; }
+        private GameObject _gameObject;
+
+        // As in Unity, a destroyed component can't be used.
+        public GameObject gameObject
+        {
+            get => destroyed ? throw new MissingReferenceException("The " + GetType().Name + " has been destroyed.") : _gameObject;
+            internal set => _gameObject = value;
+        }
         public Transform transform => gameObject.transform;
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => gameObject.GetComponentInChildren<T>(includeInactive);
@@ -215,6 +222,11 @@ namespace UnityEngine
             base.Kill();
             Live.Remove(this);
         }
+    }
+
+    public class MissingReferenceException : Exception
+    {
+        public MissingReferenceException(string message) : base(message) { }
     }
 
     public static class Time
