@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using BepInEx;
 using UnityEngine;
 using Xunit;
 
@@ -29,6 +31,10 @@ public class SagaServerTests : WorldTest
     Assert.Equal(new[] { "2", "0" }, battles[0].A.Skip(3));
     Assert.Equal(new[] { "Ragnar 2", "Bjorn 2" }, SagaClient.Stats.TopBosses.Select(kv => kv.Key + " " + kv.Value));
     Assert.Equal(2, SagaClient.Stats.BossKills);
+
+    // With nobody in range, the glory goes to its killer alone.
+    Boss(new Vector3(-1000f, 0f, 0f)).OnDeath();
+    Assert.Equal("Ragnar", Saga((int)Cat.Battles)[0].Arg(2));
   }
 
   Entry Die(HitData.HitType cause, Character by = null)
@@ -43,22 +49,27 @@ public class SagaServerTests : WorldTest
   [Fact]
   public void DeathsFollowTheRulesOfTheSettings()
   {
-    Set(Plugin.DeathCooldownMinutes, 0f);
+    Set(Plugin.DeathCooldownMinutes, 90f);
     Set(Plugin.DeathVersesPerHour, 0);
     Set(Plugin.DeathChance, 0f);
-    Set(Plugin.DeathMilestones, "");
+    Set(Plugin.DeathMilestones, "1");
     Character neck = Host.Spawn<Character>("Neck", Vector3.zero);
     Character troll = Host.Spawn<Character>("Troll", Vector3.zero);
     Player bjorn = Host.Spawn<Player>("Player", Vector3.zero);
     bjorn.m_playerName = "Bjorn";
 
+    // A milestone passes the rules and starts no cooldown: the Tree below is still written.
+    Assert.Equal("1", Die(HitData.HitType.Fall).Arg(6));
+    Set(Plugin.DeathMilestones, "");
+
     // Notable: a common cause rolls the chance, a rare one passes, a foe and the unknown do not.
     Assert.Null(Die(HitData.HitType.Fall));
     Assert.Equal("env13", Die(HitData.HitType.Tree).Arg(1));
+    Set(Plugin.DeathCooldownMinutes, 0f);
     Assert.Null(Die(HitData.HitType.EnemyHit, troll));
     Assert.Null(Die(HitData.HitType.Undefined));
     Assert.Equal("weak", Die(HitData.HitType.EnemyHit, neck).Arg(1));
-    Assert.Equal(new[] { "Ragnar", "pvp", "", "Bjorn", "1", "6", "0" }, Die(HitData.HitType.PlayerHit, bjorn).A);
+    Assert.Equal(new[] { "Ragnar", "pvp", "", "Bjorn", "1", "7", "0" }, Die(HitData.HitType.PlayerHit, bjorn).A);
     Set(Plugin.DeathChance, 1f);
     Assert.Equal("env3", Die(HitData.HitType.Fall).Arg(1));
 
@@ -67,18 +78,23 @@ public class SagaServerTests : WorldTest
     Assert.Equal("foe", Die(HitData.HitType.EnemyHit, troll).Arg(1));
     Set(Plugin.Deaths, DeathMode.Off);
     Assert.Null(Die(HitData.HitType.Tree));
-    Assert.Equal(new KeyValuePair<string, int>("Ragnar", 9), SagaClient.Stats.TopDeaths[0]);
+    Assert.Equal(new KeyValuePair<string, int>("Ragnar", 10), SagaClient.Stats.TopDeaths[0]);
 
-    // The limits: one verse an hour, a cooldown per Viking; a milestone passes both.
+    // The limits: five verses this hour already, a cooldown per Viking; a milestone passes both
+    // and counts toward neither, so a sixth verse an hour still comes.
     Set(Plugin.Deaths, DeathMode.Notable);
-    Set(Plugin.DeathVersesPerHour, 1);
+    Set(Plugin.DeathVersesPerHour, 5);
     Assert.Null(Die(HitData.HitType.Tree));
     Set(Plugin.DeathVersesPerHour, 0);
     Set(Plugin.DeathCooldownMinutes, 90f);
     Assert.Null(Die(HitData.HitType.Tree));
-    Set(Plugin.DeathMilestones, "12");
+    Set(Plugin.DeathVersesPerHour, 5);
+    Set(Plugin.DeathMilestones, "13");
     Entry milestone = Die(HitData.HitType.EnemyHit, troll);
-    Assert.Equal(new[] { "foe", "12", "1" }, new[] { milestone.Arg(1), milestone.Arg(5), milestone.Arg(6) });
+    Assert.Equal(new[] { "foe", "13", "1" }, new[] { milestone.Arg(1), milestone.Arg(5), milestone.Arg(6) });
+    Set(Plugin.DeathVersesPerHour, 6);
+    Set(Plugin.DeathCooldownMinutes, 0f);
+    Assert.Equal("env13", Die(HitData.HitType.Tree).Arg(1));
   }
 
   [Fact]
@@ -89,6 +105,8 @@ public class SagaServerTests : WorldTest
     Me.OnSpawned(true);
     ZNetPeer bjorn = Host.Join("Bjorn", Vector3.zero);
     ZRoutedRpc.instance.Deliver(bjorn.m_uid, Rpc.Hello, true);
+    // Without the Valkyrie a first arrival is no newcomer.
+    ZRoutedRpc.instance.Deliver(Host.Join("Sven", Vector3.zero).m_uid, Rpc.Hello, false);
     Me.AddKnownBiome(new BiomeSector(Heightmap.Biome.Swamp));
     Frames();
     ZRoutedRpc.instance.Deliver(bjorn.m_uid, Rpc.Biome, (int)Heightmap.Biome.Swamp);
@@ -173,6 +191,15 @@ public class SagaServerTests : WorldTest
     Assert.Equal(100, SagaClient.Stats.Verses);
     Assert.Equal(new[] { "After", "Ragnar" }, saga.Take(2).Select(e => e.Arg(0)));
     Assert.Equal(1, SagaClient.Stats.Heroes);
+
+    // A saga that can't be read is logged, and the world starts anew with an empty one.
+    Host.Leave();
+    string file = Path.Combine(Paths.ConfigPath, "Chronicles", world + ".saga");
+    File.WriteAllBytes(file, File.ReadAllBytes(file)[..200]);
+    Assert.Contains("[Error: Chronicles of Northarun] Could not read the saga", Shown(() => Host.StartWorld(world, "Ragnar")));
+    Assert.Equal(1, ChronicleApi.Write("skald", "Anew", ""));
+    Saga();
+    Assert.Equal(1, SagaClient.Stats.Verses);
   }
 
   [Fact]

@@ -55,6 +55,19 @@ public class SagaWindowTests : WorldTest
     Assert.False(SagaUI.IsOpen);
     Assert.Empty(Texts());
     Assert.False(Menu.IsVisible());
+
+    // Use again later, walking more than 7 m away and dying close it too.
+    foreach (System.Action leave in new System.Action[] {
+      () => ZInput.Press("Use"), () => Me.transform.position = new Vector3(0f, 0f, 9.1f), () => Me.Damage(new HitData()) })
+    {
+      Me.transform.position = Vector3.zero;
+      _stone.Interact(Me, false, false);
+      Frames();
+      Assert.True(SagaUI.IsOpen);
+      leave();
+      Frames(1);
+      Assert.False(SagaUI.IsOpen);
+    }
   }
 
   [Fact]
@@ -83,12 +96,20 @@ public class SagaWindowTests : WorldTest
   {
     _stone.Interact(Me, false, false);
     Frames();
-    Set(Plugin.Language, SagaLanguage.Polish);
-    Assert.Equal("KRONIKI VALTEREN", Texts()[2]);
-    Set(Plugin.Language, SagaLanguage.Auto);
-    Localization.instance.SetLanguage("Polish");
-    Assert.True(Loc.IsPolish);
-    Localization.instance.SetLanguage("English");
+    try
+    {
+      Set(Plugin.Language, SagaLanguage.Polish);
+      Assert.Equal("KRONIKI VALTEREN", Texts()[2]);
+      // Auto follows the game's language.
+      Localization.instance.SetLanguage("Polish");
+      Set(Plugin.Language, SagaLanguage.Auto);
+      Assert.Equal("KRONIKI VALTEREN", Texts()[2]);
+    }
+    finally
+    {
+      Localization.instance.SetLanguage("English");
+      Plugin.Language.Value = SagaLanguage.Auto;
+    }
   }
 
   [Fact]
