@@ -125,7 +125,8 @@ while ((line = System.Console.ReadLine()) != null && line.Trim() != "quit")
         Frames(5);
     }
     catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException
-        || e is InvalidOperationException || e is NullReferenceException || e is KeyNotFoundException || e is MissingReferenceException)
+        || e is InvalidOperationException || e is NullReferenceException || e is KeyNotFoundException || e is MissingReferenceException
+        || e is OverflowException)
     {
         System.Console.WriteLine("? " + e.Message + "\n" + Usage);
     }

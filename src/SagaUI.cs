@@ -226,7 +226,7 @@ namespace Chronicles
             b.navigation = new Navigation { mode = Navigation.Mode.None };
             b.onClick.AddListener(delegate
             {
-                Application.OpenURL("https://discord.example/invite");
+                Application.OpenURL(Plugin.DiscordUrl);
             });
             // the icon
             Image icon = Ui.Img(go.transform, "Icon", 0f, 2f, ListX, ListX, Color.white);

@@ -14,6 +14,7 @@ public class PluginTests : WorldTest
   public void LoadingBindsTheSettingsAndRegistersTheCommand()
   {
     Assert.Same(Loaded, Plugin.Instance);
+    // "lots" in the settings file keeps the default.
     Assert.Equal(5000, Plugin.MaxEntries.Value);
     Assert.Equal(DeathMode.Notable, Plugin.Deaths.Value);
     Assert.Equal(SagaLanguage.Auto, Plugin.Language.Value);

@@ -42,6 +42,7 @@ public class SagaWindowTests : WorldTest
     Assert.EndsWith("Battle 41", shown[14]);
     Assert.Equal("Older verses…", shown[53]);
     Assert.StartsWith("Heroes of the saga", shown[54]);
+    Assert.Contains("[Browser] " + Plugin.DiscordUrl, Shown(() => Click("Valteren")));
 
     Click("Older verses…");
     Frames();

@@ -24,9 +24,9 @@ public abstract class WorldTest : IDisposable
   {
     Paths.ConfigPath = Path.Combine(Path.GetTempPath(), "chronicles-tests-" + Guid.NewGuid().ToString("N"));
     Directory.CreateDirectory(Paths.ConfigPath);
-    // A recipe with entries the runestone must skip.
+    // A recipe with entries the runestone must skip, and a value that can't be read.
     File.WriteAllText(Path.Combine(Paths.ConfigPath, "jalvazo.valheim.chronicles.cfg"),
-      "[4 - Runestone]\nRecipe = Stone:40,Coal,Wood:-1,Resin:3\n");
+      "[2 - Saga]\nMaxEntries = lots\n[4 - Runestone]\nRecipe = Stone:40,Coal,Wood:-1,Resin:3\n");
     // The sister mods are loaded before the plug-in looks for them.
     System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Gods.GodsServer).TypeHandle);
     Loaded = (Plugin)Chainloader.LoadPlugin(typeof(Plugin));

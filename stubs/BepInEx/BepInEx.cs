@@ -104,7 +104,15 @@ namespace BepInEx.Configuration
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription description)
         {
             ConfigEntry<T> entry = new ConfigEntry<T>(this, section, key, defaultValue, description);
-            if (_stored.TryGetValue(section + "\n" + key, out string value)) entry.SetSerializedValue(value);
+            // A stored value that can't be read is passed over, and the default stays.
+            if (_stored.TryGetValue(section + "\n" + key, out string value))
+            {
+                try { entry.SetSerializedValue(value); }
+                catch (Exception e) when (e is FormatException || e is ArgumentException || e is OverflowException)
+                {
+                    System.Console.WriteLine("[Warning: BepInEx] " + key + " = " + value + " can't be read; the default stays.");
+                }
+            }
             _entries.Add(entry);
             Save();
             return entry;
