@@ -27,7 +27,7 @@ internal static class Hooks
     // sends one hello.
     if (__instance != Player.m_localPlayer) return;
     // The spawnValkyrie flag goes to the server as is, and the server decides what it means.
-    try { Rpc.ToServer("CH_Hello", spawnValkyrie); }
+    try { Rpc.ToServer(Rpc.Hello, spawnValkyrie); }
     catch (Exception e) { Plugin.Log.LogWarning("Saga hello: " + e.Message); }
   }
 
@@ -51,7 +51,7 @@ internal static class Hooks
       p.Write(__instance.m_name ?? "");
       p.Write(__instance.transform.position);
       p.Write(__instance.GetLevel());
-      Rpc.ToServer("CH_Boss", p);
+      Rpc.ToServer(Rpc.Boss, p);
     }
     catch (Exception e) { Plugin.Log.LogWarning("Saga boss death: " + e.Message); }
   }
@@ -87,7 +87,7 @@ internal static class Hooks
       p.Write(boss);
       p.Write(player);
       p.Write((int)__instance.GetCurrentBiome());
-      Rpc.ToServer("CH_Death", p);
+      Rpc.ToServer(Rpc.Death, p);
     }
     catch (Exception e) { Plugin.Log.LogWarning("Saga death: " + e.Message); }
   }
@@ -118,7 +118,7 @@ internal static class Hooks
     {
       int b = (int)biome.Biome;
       // A biome value of 0 is never reported.
-      if (b != 0) Rpc.ToServer("CH_Biome", b);
+      if (b != 0) Rpc.ToServer(Rpc.Biome, b);
     }
     catch { }
   }

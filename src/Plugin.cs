@@ -228,7 +228,7 @@ namespace Chronicles
             }
             // The arguments are sent back as one space-joined string for the server to split into
             // subcommand and text.
-            ZRoutedRpc.instance.InvokeRoutedRPC(Rpc.ServerId(), "CH_Admin", string.Join(" ", args));
+            ZRoutedRpc.instance.InvokeRoutedRPC(Rpc.ServerId(), Rpc.Admin, string.Join(" ", args));
         }
     }
 

@@ -41,7 +41,7 @@ internal static class SagaClient
         pkg.Write(cat);
         pkg.Write(before);
         pkg.Write(40);
-        Rpc.ToServer("CH_Request", pkg);
+        Rpc.ToServer(Rpc.Request, pkg);
     }
 
     public static void RPC_Page(long sender, ZPackage pkg)
