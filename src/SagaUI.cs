@@ -217,7 +217,7 @@ namespace Chronicles
             // Layer 5 is Unity's UI layer.
             go.layer = 5;
             go.transform.SetParent(t, false);
-            Ui.Place(go, 28f, 26f, ListY, ListY - 116f);
+            Ui.Place(go, 28f, 26f, 150f, 34f);
             Image bg = go.GetComponent<Image>();
             bg.color = new Color(0f, 0f, 0f, 0.001f); // transparent but clickable
             Button b = go.GetComponent<Button>();
@@ -229,7 +229,7 @@ namespace Chronicles
                 Application.OpenURL(Plugin.DiscordUrl);
             });
             // the icon
-            Image icon = Ui.Img(go.transform, "Icon", 0f, 2f, ListX, ListX, Color.white);
+            Image icon = Ui.Img(go.transform, "Icon", 0f, 2f, 30f, 30f, Color.white);
             // Icon and labels take no raycasts, so clicks fall through to the button behind them.
             icon.raycastTarget = false;
             icon.preserveAspect = true;
