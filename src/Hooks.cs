@@ -103,7 +103,7 @@ internal static class Hooks
     try
     {
       if (__instance != Player.m_localPlayer || biome == null || KnownBiome == null) return;
-      var known = KnownBiome.GetValue(__instance) as System.Collections.Generic.HashSet<string>;
+      var known = KnownBiome.GetValue(__instance) as HashSet<string>;
       // The check must run before the game adds the biome, because afterwards it is always known.
       __state = known != null && !known.Contains(biome.GetName(false));
     }
@@ -171,10 +171,10 @@ internal static class Integrations
         return false;
       }
       // The patch name must match one of the private static methods below.
-      var pre = new HarmonyMethod(typeof(Integrations).GetMethod(patch,
+      var handler = new HarmonyMethod(typeof(Integrations).GetMethod(patch,
         BindingFlags.Static | BindingFlags.NonPublic));
-      if (postfix) h.Patch(m, postfix: pre);
-      else h.Patch(m, prefix: pre);
+      if (postfix) h.Patch(m, postfix: handler);
+      else h.Patch(m, prefix: handler);
       return true;
     }
     catch (Exception e)
