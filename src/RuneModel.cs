@@ -250,7 +250,7 @@ internal static class RuneModel
             // Scaling by 1.5 pushes the glow colour above 1 for an HDR bloom.
             m.SetColor("_EmissionColor", Runestone.Glow * Emission);
             m.EnableKeyword("_EMISSION");
-            m.globalIlluminationFlags = UnityEngine.MaterialGlobalIlluminationFlags.RealtimeEmissive;
+            m.globalIlluminationFlags = MaterialGlobalIlluminationFlags.RealtimeEmissive;
         }
 
         return m;

@@ -168,7 +168,7 @@ namespace Chronicles
             }
             return n == 0
                 ? Loc.Get(pl, key, args)
-                : Loc.Get(pl, key + "_" + (int)(Math.Abs(id) % n), args);
+                : Loc.Get(pl, key + "_" + (Math.Abs(id) % n), args);
         }
 
         private static string Who(string name)
